@@ -3,7 +3,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using SLCL;
 
 public class MainInterface : MonoBehaviour {
     enum Actions {
