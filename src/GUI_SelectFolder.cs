@@ -127,7 +127,8 @@ public class GUI_SelectFolder
 
         /// <summary>
         /// Root is left out. A top segment holding ":" is a drive, joined with backslashes plus a
-        /// trailing one: "C:\Win\". Any other top segment gets a leading "/": "/usr/lib".
+        /// trailing one: "C:\Win\". Any other top segment gets a leading and a trailing "/":
+        /// "/usr/lib/", and the root alone gives "/".
         /// </summary>
         static public string CreateRealPath(Folder Folder)
         {
@@ -144,8 +145,7 @@ public class GUI_SelectFolder
             bool InsertEmptyAtEnd = prev.InternalName.Contains(":");
             if (!InsertEmptyAtEnd)
                 lsList.Insert(0, string.Empty);
-            else
-                lsList.Add(string.Empty);
+            lsList.Add(string.Empty);
             return (InsertEmptyAtEnd) ? string.Join("\\", lsList.ToArray()) : string.Join("/", lsList.ToArray());
         }
 
@@ -187,10 +187,13 @@ public class GUI_SelectFolder
                 string[] DrivesList = Directory.GetLogicalDrives();
                 foreach (string drive in DrivesList)
                 {
+                    // Only drive letters ("C:\") are drives; a Unix mount point such as "/" is not.
+                    if (drive.Length < 2 || drive[1] != ':')
+                        continue;
                     char letter = drive[0];
                     Folder df = new Folder(RootFolder, string.Format("Drive [{0}:]", letter), string.Format("{0}:", letter));
                 }
-                return true;
+                return RootFolder.SubFolders.Count > 0;
             }
             catch
             { }
@@ -362,6 +365,9 @@ public class GUI_SelectFolder
             while (m_InitialFolderToScan.Count > 0)
             {
                 string Name = m_InitialFolderToScan.Dequeue();
+                // The empty segment before a leading "/" stands for the root itself.
+                if (Name.Length == 0)
+                    continue;
                 int index = m_CurrentFolder.SubFolderIndexByName(Name);
                 if (index >= 0)
                 {
@@ -583,10 +589,10 @@ public class GUI_SelectFolder
                 // dropped before splitting into segments for Scan.
                 if (m_EncodedFolderText.EndsWith("/") || m_EncodedFolderText.EndsWith("\\"))
                 {
-                    Scan();
                     m_SelectedFolder = string.Empty;
                     m_FolderContents = null;
                     m_InitialFolderToScan = new Queue<string>(m_EncodedFolderText.Substring(0, m_EncodedFolderText.Length - 1).Replace("\\", "/").Split('/'));
+                    Scan();
                 }
             }
         }

@@ -283,9 +283,8 @@ public partial class StockAndWorkspaceManager : MonoBehaviour {
 		Vector3 NewPosition = NewLedClothObject.transform.position;
 		LedCloth LastSelectedLedClothObject;
 		// m_LastSelectedLedClothKey holds a stock Id, so negating it looks up the workspace copy
-		// of the previously selected cloth. With -1 the lookup key is +1, a stock key; for a stock
-		// cloth with Id 1 this branch is then taken.
-		if(m_LedClothObjects.TryGetValue( -m_LastSelectedLedClothKey, out LastSelectedLedClothObject )) {
+		// of the previously selected cloth. -1 means no previous selection and is not looked up.
+		if(m_LastSelectedLedClothKey > 0 && m_LedClothObjects.TryGetValue( -m_LastSelectedLedClothKey, out LastSelectedLedClothObject )) {
 			PlaceAtRightOfLast = true;
 			NewPosition.x = LastSelectedLedClothObject.Bounds.max.x;
 			NewPosition.y = LastSelectedLedClothObject.Bounds.max.y;

@@ -80,6 +80,7 @@ namespace UnityEngine
                     if (!IsLive(behaviour) || !behaviour.m_Started || Message(behaviour.GetType(), "OnGUI") == null) continue;
                     GUI.BeginOnGUI(behaviour.m_Id);
                     Send(behaviour, "OnGUI");
+                    GUI.EndOnGUI();
                 }
                 GUI.EndPass();
             }

@@ -132,6 +132,7 @@ namespace UnityEngine
         private static List<DrawnControl> s_Drawing;
         private static Rect s_Clip;
         private static readonly Stack<Tuple<Vector2, Rect>> s_Groups = new Stack<Tuple<Vector2, Rect>>();
+        private static readonly List<Action> s_PendingWindows = new List<Action>();
         private static GUISkin s_Skin, s_DefaultSkin;
         private static string s_FocusKey, s_NextControlName;
         private static int s_OnGUIId, s_ControlCount, s_DragWindowId = -1, s_WindowId = -1;
@@ -202,9 +203,10 @@ namespace UnityEngine
         internal static void Record(string kind, Rect r, GUIContent content, string state)
         {
             if (content != null && !string.IsNullOrEmpty(content.tooltip) && Over(r)) tooltip = content.tooltip;
-            if (s_Drawing == null) return;
+            Rect shown = Absolute(r);
+            if (s_Drawing == null || shown.xMax <= s_Clip.xMin || shown.xMin >= s_Clip.xMax || shown.yMax <= s_Clip.yMin || shown.yMin >= s_Clip.yMax) return;
             string text = content == null ? string.Empty : (content.image != null ? "image:" + content.image.name : content.text);
-            s_Drawing.Add(new DrawnControl { Kind = kind, Rect = Absolute(r), Text = text, Tooltip = content == null ? null : content.tooltip, Enabled = enabled, State = state });
+            s_Drawing.Add(new DrawnControl { Kind = kind, Rect = shown, Text = text, Tooltip = content == null ? null : content.tooltip, Enabled = enabled, State = state });
         }
         #endregion
 
@@ -333,7 +335,8 @@ namespace UnityEngine
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text, false); }
         public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) { return DoWindow(id, clientRect, func, text, true); }
 
-        // The window function runs at the window's offset; a drag started on its DragWindow area moves it.
+        // As in Unity, the window function runs after the rest of the script's OnGUI, at the
+        // window's offset; a drag started on its DragWindow area moves the window.
         private static Rect DoWindow(int id, Rect clientRect, WindowFunction func, string text, bool modal)
         {
             if (s_DragWindowId == id && Event.current.type == EventType.MouseDrag)
@@ -342,18 +345,32 @@ namespace UnityEngine
                 clientRect.y += Event.current.m_Delta.y;
                 Event.current.Use();
             }
-            Record(modal ? "ModalWindow" : "Window", clientRect, new GUIContent(text), null);
-            bool wasInModal = s_InModal;
-            int outerWindowId = s_WindowId;
-            s_InModal = modal;
-            s_WindowId = id;
+            Rect shown = Absolute(clientRect);
             s_ModalShown |= modal;
-            Push(Absolute(clientRect), new Vector2(0f, 0f));
-            func(id);
-            Pop();
-            s_InModal = wasInModal;
-            s_WindowId = outerWindowId;
+            s_PendingWindows.Add(() =>
+            {
+                Record(modal ? "ModalWindow" : "Window", shown, new GUIContent(text), null);
+                s_InModal = modal;
+                s_WindowId = id;
+                Push(shown, new Vector2(0f, 0f));
+                func(id);
+                Pop();
+                s_InModal = false;
+                s_WindowId = -1;
+            });
             return clientRect;
+        }
+
+        internal static void EndOnGUI()
+        {
+            while (s_PendingWindows.Count > 0)
+            {
+                Action window = s_PendingWindows[0];
+                s_PendingWindows.RemoveAt(0);
+                s_Offset = Vector2.zero;
+                s_Clip = new Rect(0f, 0f, Screen.width, Screen.height);
+                window();
+            }
         }
 
         public static void DragWindow(Rect position)
