@@ -309,8 +309,10 @@ namespace UnityEngine
 
         public static void EndGroup() { Pop(); }
 
+        // As in Unity, the scroll position is kept within the part of viewRect that overflows position.
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical)
         {
+            scrollPosition = new Vector2(Mathf.Clamp(scrollPosition.x, 0f, Math.Max(0f, viewRect.width - position.width)), Mathf.Clamp(scrollPosition.y, 0f, Math.Max(0f, viewRect.height - position.height)));
             Push(Absolute(position), scrollPosition);
             return scrollPosition;
         }
