@@ -139,10 +139,10 @@ namespace UnityEngine
         private static Vector2 s_MouseDownAt;
         private static bool s_ModalShown, s_ModalShownBefore, s_InModal;
 
-        public static bool enabled { get; set; }
+        public static bool enabled { get; set; } = true;
         public static bool changed { get; set; }
-        public static Color color { get; set; }
-        public static string tooltip { get; set; }
+        public static Color color { get; set; } = Color.white;
+        public static string tooltip { get; set; } = string.Empty;
         public static GUISkin skin { get { return s_Skin ?? (s_Skin = s_DefaultSkin ?? (s_DefaultSkin = new GUISkin())); } set { s_Skin = value; } }
 
         #region Passes
