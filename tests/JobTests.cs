@@ -76,8 +76,7 @@ namespace Tests
             Place(8);
             LedCloth first = Panel(7).LinkedWorkspaceLedCloth, second = Panel(8).LinkedWorkspaceLedCloth;
             Assert.Equal(2, StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace);
-            Assert.Equal(first.Bounds.max.x, second.Bounds.min.x, 4);
-            Assert.Equal(first.Bounds.max.y, second.Bounds.max.y, 4);
+            AssertRightOf(first, second);
 
             Click("Restock");
             Assert.Equal(1, StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace);
@@ -132,8 +131,7 @@ namespace Tests
             LedCloth first = Panel(7).LinkedWorkspaceLedCloth, second = Panel(8).LinkedWorkspaceLedCloth;
             Assert.Equal(first.Bounds.max.x + 0.03f, second.Bounds.min.x, 4);
             Click("Snap");
-            Assert.Equal(first.Bounds.max.x, second.Bounds.min.x, 4);
-            Assert.Equal(first.Bounds.max.y, second.Bounds.max.y, 4);
+            AssertRightOf(first, second);
         });
 
         [Fact]

@@ -22,8 +22,7 @@ namespace Tests
             Run("click 512 370");
             Place(9);
             LedCloth anchor = Panel(8).LinkedWorkspaceLedCloth, placed = Panel(9).LinkedWorkspaceLedCloth;
-            Assert.Equal(anchor.Bounds.max.x, placed.Bounds.min.x, 4);
-            Assert.Equal(anchor.Bounds.max.y, placed.Bounds.max.y, 4);
+            AssertRightOf(anchor, placed);
         });
 
         [Fact]

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Player;
 using UnityEngine;
+using Xunit;
 
 namespace Tests
 {
@@ -91,6 +92,13 @@ namespace Tests
         {
             Vector2 center = Center(Panel(serial), camera);
             Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", center.x, center.y));
+        }
+
+        /// <summary>Asserts that the second panel's left edge touches the first one's right edge, their tops aligned.</summary>
+        public static void AssertRightOf(LedCloth left, LedCloth right)
+        {
+            Assert.Equal(left.Bounds.max.x, right.Bounds.min.x, 4);
+            Assert.Equal(left.Bounds.max.y, right.Bounds.max.y, 4);
         }
 
         /// <summary>Selects the panel in the stock and places it in the workspace.</summary>
