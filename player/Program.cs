@@ -204,6 +204,8 @@ namespace Player
                 child.AddComponent<Renderer>().material = part == "Plane" ? Plain("Plane") : (part == "LedModel" ? null : borderMaterial);
             }
             root.Find("LedModel").localScale = new Vector3(0.008f, 0.008f, 1f);
+            // Just behind the LEDs, so that picking meets a LED first, as the LED model's depth does in Unity.
+            root.Find("Plane").localPosition = new Vector3(0f, 0f, 0.001f);
             new GameObject("Informations").AddComponent<TextMesh>().transform.parent = prefab.transform;
             return prefab.AddComponent<LedCloth>();
         }

@@ -199,12 +199,13 @@ namespace Tests
         });
 
         [Fact]
-        public void Job12_RightDragStrafesTheWheelZoomsAndHoveringShowsTheDescription() => Sandbox.Run(() =>
+        public void Job12_RightDragStrafesTheWheelZoomsAndHoveringALedNamesIt() => Sandbox.Run(() =>
         {
             StartSimulated();
+            // The centre of the 6 x 4 panel is the LED at X 3, Y 2.
             Vector2 center = Center(Panel(8), "Stock Camera");
             Run(string.Format("move {0} {1}", center.x, center.y));
-            Assert.Contains("\"Panel 8 @ 10.0.0.2 : 6 x 4, 1 segments\"", Screen());
+            Assert.Contains("\"Panel 8 @ 10.0.0.2 : 6 x 4, 1 segments\\n\\nLed #15 on segment #1\"", Screen());
 
             Transform camera = MainInterface.Instance.StockCamera.transform;
             Vector3 start = camera.position;

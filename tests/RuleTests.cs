@@ -86,10 +86,20 @@ namespace Tests
             Place(8);
             // 3 cm to the left, the 6 x 4 panel lies over the last 3 columns of the 8 x 4 one.
             Apply("ShiftHorizontaly", "-3");
+            AssertSaved("overlap.slc", 4, 11, 32 + 24 - 12, 12);
+            // Turned upright and shifted back, the 4 x 6 panel lies clear of the other: every LED on its own cell.
+            Click("Rotate90cw");
+            Apply("ShiftHorizontaly", "3");
+            AssertSaved("turned.slc", 6, 13, 32 + 24, 0);
+        });
+
+        /// <summary>Saves the patchwork and checks its size, its LEDs each on a cell of their own, and the warnings.</summary>
+        private static void AssertSaved(string name, int height, int width, int leds, int warnings)
+        {
             StringWriter console = new StringWriter();
             TextWriter previous = Console.Out;
             Console.SetOut(console);
-            string file = Path.Combine(Folder, "overlap.slc");
+            string file = Path.Combine(Folder, name);
             try
             {
                 Assert.True(StockAndWorkspaceManager.Instance.SavePatchworkAsSLC(file));
@@ -99,11 +109,11 @@ namespace Tests
                 Console.SetOut(previous);
             }
             string[] lines = File.ReadAllLines(file);
-            Assert.Equal(new[] { "4", "11" }, lines.Take(2));
-            Assert.Equal(2 + 32 + 24 - 12, lines.Length);
-            Assert.Equal(12, console.ToString().Split('\n').Count(l => l.Contains("has same position")));
-            Assert.Equal(lines.Length - 2, lines.Skip(2).Select(l => l.Substring(18, 9)).Distinct().Count());
-        });
+            Assert.Equal(new[] { height.ToString(), width.ToString() }, lines.Take(2));
+            Assert.Equal(2 + leds, lines.Length);
+            Assert.Equal(warnings, console.ToString().Split('\n').Count(l => l.Contains("has same position")));
+            Assert.Equal(leds, lines.Skip(2).Select(l => l.Substring(18, 9)).Distinct().Count());
+        }
 
         [Fact]
         public void Slclu_SkipsBadConfigLinesAndStopsReadingMasksAtAMissingImage() => Sandbox.Run(() =>

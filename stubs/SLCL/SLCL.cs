@@ -197,8 +197,9 @@ public static partial class SLCL
 
         /// <summary>
         /// Each LED's position in metres, Y up, relative to the lower-left corner of the box
-        /// around the turned cloth: the local point (0.01 X - 0.005 W, 0.005 H - 0.01 Y) turned
-        /// clockwise by RotationAngle.
+        /// around the turned cloth: the top-left corner of the LED's cell as the cell lies after the
+        /// turn. The cell's centre (0.01 X + 0.005 - 0.005 W, 0.005 H - 0.01 Y - 0.005) is turned
+        /// clockwise by RotationAngle, the box's minimum subtracted and (-0.005, +0.005) added.
         /// </summary>
         public IEnumerable<LocatedLed> LocatedLeds()
         {
@@ -209,8 +210,8 @@ public static partial class SLCL
             {
                 foreach (Led led in segment.All)
                 {
-                    double x = 0.01 * led.X - halfWidth, y = halfHeight - 0.01 * led.Y;
-                    yield return new LocatedLed(new Vector(x * cos + y * sin - minX, -x * sin + y * cos - minY, 0.0), led, segment, this);
+                    double x = 0.01 * led.X + 0.005 - halfWidth, y = halfHeight - 0.01 * led.Y - 0.005;
+                    yield return new LocatedLed(new Vector(x * cos + y * sin - minX - 0.005, -x * sin + y * cos - minY + 0.005, 0.0), led, segment, this);
                 }
             }
         }
