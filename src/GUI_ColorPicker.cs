@@ -495,6 +495,7 @@ public class GUI_ColorPicker
 				int Index = Mathf.Clamp(Mathf.RoundToInt(s_HueColors.Length * (Event.current.mousePosition.y - m_HuePickerTextureRect.y) / m_HuePickerTextureRect.height), 0, s_HueColors.Length - 1);
 				ChangeCurrentHue(Index);
 				FillColorSelectionTexture();
+				ChangeCurrentColor();
 			}
 			else if(m_ColorPickerTextureRect.Contains(Event.current.mousePosition))
 			{

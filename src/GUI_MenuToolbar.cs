@@ -404,7 +404,7 @@ public class GUI_MenuToolbar
             // For plain buttons previousId stays -1, so newId is 0 or more only in the frame a
             // button is pressed. For selectable groups it stays 0 or more while an item is
             // selected, and the radio branch then does nothing because the item is already
-            // current.
+            // current and selected.
             if (newId >= 0)
             {
                 MenuItem SelectedItem = m_VisibleItems[newId];
@@ -433,7 +433,7 @@ public class GUI_MenuToolbar
                             }
                         }
                         // Radio button mode
-                        else if (SelectedItem != m_CurrentlySelectedItem)
+                        else if (SelectedItem != m_CurrentlySelectedItem || !SelectedItem.Selected)
                         {
                             MenuItem PreviouslySelectedItem = m_CurrentlySelectedItem;
 

@@ -13,15 +13,6 @@ namespace Tests
     {
         private const string Controllers = "10.0.0.5\t21\t8\t4\t4\n10.0.0.6\t22\t8\t4\t4\t1\n";
 
-        /// <summary>Starts the player with the stand-in controllers of SLCL_CONTROLLERS reading these lines (null: none).</summary>
-        private static void StartWithControllers(string lines)
-        {
-            string file = lines == null ? null : Path.GetTempFileName();
-            if (file != null) File.WriteAllText(file, lines);
-            Environment.SetEnvironmentVariable("SLCL_CONTROLLERS", file);
-            Start(new Dictionary<string, string>());
-        }
-
         [Fact]
         public void Job01_ControllersAreDiscoveredReadAndAPanelMissingAPlugIsReported() => Sandbox.Run(() =>
         {

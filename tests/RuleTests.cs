@@ -182,5 +182,39 @@ namespace Tests
             Click("ViewStock");
             Assert.Equal(new[] { "image:ViewStock" }, Engine.Drawn.Where(c => c.Text.StartsWith("image:View") && c.State == "selected").Select(c => c.Text));
         });
+
+        [Fact]
+        public void GuiMenuToolbar_ARadioItemClearedByAScanOpensAgainOnOneClick() => Sandbox.Run(() =>
+        {
+            StartWithControllers("10.2.0.1\t41\t16\t8\t8\n", "--tools");
+            Run("wait 7.5");
+            Click("Configure");
+            // The config bar's Scan item is drawn as text, the main menu's Scan as its icon.
+            Click(Engine.Drawn.First(c => c.Text == "Scan"));
+            Click("image:Scan");
+            Run("wait 7.5");
+            Click("Configure");
+            Click(Engine.Drawn.First(c => c.Text == "Scan"));
+            Assert.Contains("\"Discovering timeout : \"", Screen());
+        });
+
+        [Fact]
+        public void GuiColorPicker_AClickOnTheHueStripChangesTheColourAtOnce() => Sandbox.Run(() =>
+        {
+            StartSimulated("--tools");
+            StockAndWorkspaceManager.ColorConfiguration stock = StockAndWorkspaceManager.Instance.StockColorConfiguration;
+            Click("Configure");
+            Click("Led Colors / Stock");
+            Click("Border for B.P.");
+            Color before = stock.BorderColorForBorderPattern;
+            // The hue strip is the second texture drawn; a second click on the same hue changes nothing more.
+            GUI.DrawnControl strip = Engine.Drawn.Where(c => c.Kind == "Texture").ElementAt(1);
+            string click = string.Format("click {0} {1}", strip.Rect.x + strip.Rect.width / 2, strip.Rect.y + strip.Rect.height * 2 / 3);
+            Run(click);
+            Color once = stock.BorderColorForBorderPattern;
+            Run(click);
+            Assert.NotEqual(before, once);
+            Assert.Equal(stock.BorderColorForBorderPattern, once);
+        });
     }
 }

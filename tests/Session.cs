@@ -41,6 +41,15 @@ namespace Tests
             Run("wait 0.1");
         }
 
+        /// <summary>Starts the player with the stand-in controllers of SLCL_CONTROLLERS reading these lines (null: none).</summary>
+        public static void StartWithControllers(string lines, params string[] options)
+        {
+            string file = lines == null ? null : Path.GetTempFileName();
+            if (file != null) File.WriteAllText(file, lines);
+            Environment.SetEnvironmentVariable("SLCL_CONTROLLERS", file);
+            Start(new Dictionary<string, string>(), options);
+        }
+
         public static string Run(string command) { return Host.Run(command); }
 
         public static string Screen() { return Run("screen"); }
@@ -48,7 +57,11 @@ namespace Tests
         /// <summary>Clicks the drawn control that shows this text or this icon.</summary>
         public static void Click(string text)
         {
-            GUI.DrawnControl control = Engine.Drawn.First(c => c.Text == text || c.Text == "image:" + text);
+            Click(Engine.Drawn.First(c => c.Text == text || c.Text == "image:" + text));
+        }
+
+        public static void Click(GUI.DrawnControl control)
+        {
             Run(string.Format(CultureInfo.InvariantCulture, "click {0} {1}", control.Rect.x + control.Rect.width / 2, control.Rect.y + control.Rect.height / 2));
         }
 
