@@ -36,7 +36,11 @@ public class FlareEffect : MonoBehaviour
 			// m_Activated is set inside Animate, on the first step, so a second coroutine is not
 			// started on the next frame.
 			if(Request)
+			{
+				// A pass still running after a short stop gives way to the new one.
+				StopAllCoroutines();
 				StartCoroutine(Animate());
+			}
 			else
 				m_Activated = false;
 		}

@@ -219,7 +219,7 @@ namespace UnityEngine
             component.m_Destroyed = true;
             component.gameObject.m_Components.Remove(component);
             if (behaviour != null) s_Behaviours.Remove(behaviour);
-            s_Coroutines.RemoveAll(c => c.m_Owner == component);
+            StopCoroutines(component);
         }
         #endregion
 
@@ -261,6 +261,11 @@ namespace UnityEngine
             Coroutine coroutine = new Coroutine { m_Owner = owner, m_Routine = routine };
             if (Step(coroutine)) s_Coroutines.Add(coroutine);
             return coroutine;
+        }
+
+        internal static void StopCoroutines(Component owner)
+        {
+            s_Coroutines.RemoveAll(c => c.m_Owner == owner);
         }
 
         private static bool Step(Coroutine coroutine)
