@@ -211,6 +211,8 @@ public class CameraController : MonoBehaviour
 						Debug.DrawRay(MouseRay.origin, MouseRay.direction * -2.0f * transform.position.z, Color.magenta);
 				}
 			}
+			else
+				HoveringLedCloth = null;
 		}
 	}
 	

@@ -292,11 +292,13 @@ public class GUI_ColorPicker
 	}
 	
 	/// <summary>
-	/// Saves the indexes first, because recomputing them from the colour replaces them.
+	/// Recomputes the indexes from the hue as a colour; saves them first, because that replaces
+	/// them.
 	/// </summary>
 	private void ComputeHue()
 	{
 		int IndexX = m_CurrentColorIndexX, IndexY = m_CurrentColorIndexY;
+		m_CurrentColor = m_CurrentHue;
 		ComputeHueAndColorIndexes();
 		ChangeCurrentColor(IndexX, IndexY);
 	}

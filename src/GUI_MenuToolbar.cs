@@ -151,6 +151,7 @@ public class GUI_MenuToolbar
                 // Going through the Selected setter lets a deselection still raise
                 // OnSelectionChange.
                 if (!this.m_Selectable) this.Selected = false;
+                Compute();
             }
             get { return m_Selectable; }
         }
@@ -687,7 +688,7 @@ public class GUI_MenuToolbar
             float NewSliderValue = GUI.HorizontalSlider(SliderRect, SliderValue, m_MinimumValue, m_MaximumValue);
             m_MouseIsOver = m_MouseIsOver || SliderRect.Contains(Event.current.mousePosition);
 
-            if (NewSliderValue != SliderValue)
+            if (m_Enabled && NewSliderValue != SliderValue)
             {
                 this.Value = NewSliderValue;
             }
@@ -706,9 +707,9 @@ public class GUI_MenuToolbar
 
                     // Let's your fingers be more precise...
                     //
-                    if (NewValueTextValue.EndsWith(",") || NewValueTextValue.EndsWith("."))
+                    if (NewValueTextValue.Contains(",") || NewValueTextValue.Contains("."))
                     {
-                        m_ValueText += NewValueTextValue[NewValueTextValue.Length - 1];
+                        m_ValueText = NewValueTextValue;
                     }
                 }
                 else

@@ -72,9 +72,9 @@ public class GUI_MessageBox
     {
         if (m_IsOpened)
         {
-            // Layout is rebuilt only when nothing is cached or when a non-empty title or message
-            // changed since the last build.
-            if ((m_WindowRects == null) || (((m_TitleContent == null) && (!string.IsNullOrEmpty(m_TitleText))) || ((m_MessageContent == null) && (!string.IsNullOrEmpty(m_MessageText)))))
+            // Layout is rebuilt only when nothing is cached or when the title or message changed
+            // since the last build.
+            if ((m_WindowRects == null) || (m_TitleContent == null) || (m_MessageContent == null))
             {
                 m_TitleContent = new GUIContent(m_TitleText);
                 Vector2 ts = GUI.skin.box.CalcSize(m_TitleContent);

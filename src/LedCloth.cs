@@ -211,12 +211,12 @@ public class LedCloth : MonoBehaviour
 
     private void ShowBorder(bool Visible = true)
     {
-        if (m_Transform == null)
+        // m_BorderParts stays null unless all four bars were found in Awake.
+        if (m_Transform == null || m_BorderParts == null)
         {
             return;
         }
 
-        // m_BorderParts stays null unless all four bars were found in Awake.
         foreach (Transform B in m_BorderParts)
         {
             B.renderer.enabled = Visible;
@@ -245,7 +245,7 @@ public class LedCloth : MonoBehaviour
             InfoT.gameObject.SetActive(false);
         }
 
-        m_InformationsText = null;
+        m_InformationsText = (InfoT != null) ? InfoT.GetComponent<TextMesh>() : null;
         if (m_InformationsText != null)
         {
             m_InformationsText.text = String.Empty;
@@ -477,10 +477,11 @@ public class LedCloth : MonoBehaviour
     {
         if (m_Data != null)
         {
-            // A stock-only cloth subscribes again whenever its data object changes; m_PreviousData
-            // keeps this from repeating every frame.
+            // A stock-only cloth moves its subscription whenever its data object changes;
+            // m_PreviousData keeps this from repeating every frame.
             if ((m_Data != m_PreviousData) && IsOnlyInStock)
             {
+                if (m_PreviousData != null) m_PreviousData.OnColorMappingPatternChanged -= Data_OnColorMappingPatternChanged;
                 m_PreviousData = m_Data;
                 m_Data.OnColorMappingPatternChanged += Data_OnColorMappingPatternChanged;
             }

@@ -427,7 +427,7 @@ public class MainInterface : MonoBehaviour {
                 StockAndWorkspaceManager.Instance.PlaceLedCloth(StockAndWorkspaceManager.Instance.SelectedLedCloth);
                 // Placing a panel makes the workspace non-empty, so the Scan item is re-evaluated
                 // right away rather than waiting for a selection change.
-                m_MainMenubar.GetMenuGroup("Application")["ScanControllers"].Enabled = StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace == 0;
+                m_MainMenubar.GetMenuGroup("Application")["ScanControllers"].Enabled = StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace == 0 && !DebugWithOnlySimulatedClothes;
             };
             // 1) pull
             GUI_MenuToolbar.MenuItem toolbarPullItem = toolbarWorkspacePlacementsGroup.AddItem(new GUI_MenuToolbar.MenuItem("PullLedCloth") {
@@ -442,8 +442,9 @@ public class MainInterface : MonoBehaviour {
             });
             toolbarPullItem.OnClicked += delegate(object sender, GUI_MenuToolbar.MenuItem.ItemEventArgs e) {
                 StockAndWorkspaceManager.Instance.PullLedCloth(StockAndWorkspaceManager.Instance.SelectedLedCloth);
-                // Restocking may empty the workspace again, which re-enables Scan.
-                m_MainMenubar.GetMenuGroup("Application")["ScanControllers"].Enabled = StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace == 0;
+                // Restocking may empty the workspace again, which re-enables Scan unless only
+                // simulated clothes are used.
+                m_MainMenubar.GetMenuGroup("Application")["ScanControllers"].Enabled = StockAndWorkspaceManager.Instance.LedClothesCountInWorkspace == 0 && !DebugWithOnlySimulatedClothes;
             };
             m_Toolbar.AddGroup(toolbarWorkspacePlacementsGroup);
 

@@ -467,9 +467,8 @@ public class SLCLU : MonoBehaviour
 
 						// Reading Mask filename
 						string MaskFilename = System.IO.Path.Combine(Path, LineFields[4]);
-						// A missing mask file throws here and the catch below ends reading of the
-						// whole file, so later lines are not loaded.
-						byte[] ImageBytes = System.IO.File.ReadAllBytes(MaskFilename);
+						// A missing mask file skips its line only.
+						byte[] ImageBytes = System.IO.File.Exists(MaskFilename) ? System.IO.File.ReadAllBytes(MaskFilename) : null;
 						if (ImageBytes == null) continue;
 
 						// Loading Mask file

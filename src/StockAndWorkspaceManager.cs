@@ -650,11 +650,12 @@ public partial class StockAndWorkspaceManager : MonoBehaviour {
 	
 	// Called when the manager is destroyed
 	void OnDestroy () {
-		// Only the registered instance clears the singleton, so a destroyed duplicate does not
-		// unset it.
+		// Only the registered instance clears the singleton and stops listening for clothes
+		// availability, so a destroyed duplicate does not unset it.
 		if(this == s_Instance)
 		{
 			s_Instance = null;
+			SLCLU.OnClothesAvailability -= OnClothesAvailability;
 		}
 	}
 		
@@ -762,6 +763,11 @@ public partial class StockAndWorkspaceManager : MonoBehaviour {
 				if(m_LedClothObjects.ContainsKey(LedCloth.ClothKey.Id)) {
 					Destroy( m_LedClothObjects[LedCloth.ClothKey.Id].gameObject );
 					m_LedClothObjects.Remove(LedCloth.ClothKey.Id);
+				}
+				// Its workspace copy is linked to the destroyed one, so it goes too
+				if(m_LedClothObjects.ContainsKey(-LedCloth.ClothKey.Id)) {
+					Destroy( m_LedClothObjects[-LedCloth.ClothKey.Id].gameObject );
+					m_LedClothObjects.Remove(-LedCloth.ClothKey.Id);
 				}
 				
 				// Create the new LED cloth instance

@@ -42,6 +42,7 @@ namespace Tests
             string[] lines = Run("objects Led Cloth").Split('\n').Where(l => l.Contains("Stock Camera")).ToArray();
             Assert.Equal(new[] { "S/N 7", "S/N 8", "S/N 9" }, lines.Select(l => l.Substring(l.IndexOf("S/N"), 5)));
             Assert.Equal(3, StockAndWorkspaceManager.Instance.LedClothesCount);
+            Assert.Equal("#1 S/N 7 ; Size : (8 x 4)", Panel(7).transform.Find("Informations").GetComponent<TextMesh>().text);
         });
 
         [Fact]
@@ -129,6 +130,11 @@ namespace Tests
         public void Job09_ShiftingMovesThePanelByTheTypedCentimetres() => Sandbox.Run(() =>
         {
             StartSimulated();
+            // A stock panel can't be shifted: its slider doesn't move the value.
+            ClickPanel(7);
+            GUI.DrawnControl slider = Engine.Drawn.SkipWhile(c => c.Text != "image:ShiftHorizontaly").First(c => c.Kind == "HorizontalSlider");
+            Run(string.Format("click {0} {1}", slider.Rect.x + slider.Rect.width - 2, slider.Rect.y + 2));
+            Assert.Equal("0", Engine.Drawn.SkipWhile(c => c.Text != "image:ShiftHorizontaly").First(c => c.Kind == "TextField").Text);
             Place(7);
             Place(8);
             Vector3 before = Panel(8).LinkedWorkspaceLedCloth.transform.position;
@@ -234,8 +240,9 @@ namespace Tests
             StartSimulated("--tools");
             Click("Configure");
             Click("Scan");
-            Enter("Discovering timeout : ", "1.5");
-            Assert.Equal(1.5f, SLCLU.Instance.DiscoveryTimeout);
+            // Typed a character at a time: "1.0" must stay as typed for the 5 to follow.
+            Enter("Discovering timeout : ", "1.05");
+            Assert.Equal(1.05f, SLCLU.Instance.DiscoveryTimeout);
         });
 
         [Fact]

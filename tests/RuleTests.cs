@@ -116,7 +116,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Slclu_SkipsBadConfigLinesAndStopsReadingMasksAtAMissingImage() => Sandbox.Run(() =>
+        public void Slclu_SkipsBadConfigLinesAndAMaskWhoseImageIsMissing() => Sandbox.Run(() =>
         {
             Start(new Dictionary<string, string>
             {
@@ -127,7 +127,8 @@ namespace Tests
             Run("wait 0.1");
             Assert.Equal(new ushort[] { 7, 9 }, SLCLU.Communicator.AllClothes.Select(c => c.ClothKey.SerialNumber));
             Assert.Equal(24, Panel(7).Data.All.Sum(s => s.Count));
-            Assert.Equal(16, Panel(9).Data.All.Sum(s => s.Count));
+            // The line after the missing image still masks the 4 x 4 panel: its first column goes.
+            Assert.Equal(12, Panel(9).Data.All.Sum(s => s.Count));
         });
 
         [Fact]
