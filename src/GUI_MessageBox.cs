@@ -77,30 +77,30 @@ public class GUI_MessageBox
             if ((m_WindowRects == null) || (m_TitleContent == null) || (m_MessageContent == null))
             {
                 m_TitleContent = new GUIContent(m_TitleText);
-                Vector2 ts = GUI.skin.box.CalcSize(m_TitleContent);
-                m_TitleRect = new Rect(0, 0, ts.x, ts.y);
+                Vector2 MeasuredSize = GUI.skin.box.CalcSize(m_TitleContent);
+                m_TitleRect = new Rect(0, 0, MeasuredSize.x, MeasuredSize.y);
                 m_MessageContent = new GUIContent(m_MessageText);
-                ts = GUI.skin.label.CalcSize(m_MessageContent);
-                m_MessageRect = new Rect(0, m_TitleRect.yMax + m_Margin, ts.x, ts.y);
+                MeasuredSize = GUI.skin.label.CalcSize(m_MessageContent);
+                m_MessageRect = new Rect(0, m_TitleRect.yMax + m_Margin, MeasuredSize.x, MeasuredSize.y);
                 m_ButtonContents = new GUIContent[] { new GUIContent("Ok") };
-                ts = GUI.skin.box.CalcSize(m_ButtonContents[0]);
+                MeasuredSize = GUI.skin.box.CalcSize(m_ButtonContents[0]);
                 // Loop is written for several buttons; with the single OK button it never runs.
                 for (int i = 1; i < m_ButtonContents.Length; i++)
                 {
-                    Vector2 vs = GUI.skin.box.CalcSize(m_ButtonContents[i]);
-                    ts = Vector2.Max(ts, vs);
+                    Vector2 NewButtonSize = GUI.skin.box.CalcSize(m_ButtonContents[i]);
+                    MeasuredSize = Vector2.Max(MeasuredSize, NewButtonSize);
                 }
-                ts.x += (2 * m_Margin);
+                MeasuredSize.x += (2 * m_Margin);
                 // Dialog width is at least 80, else the wider of title and message.
-                float dw = Mathf.Max(new float[] { 80, m_TitleRect.width, m_MessageRect.width });
-                m_TitleRect.width = dw;
+                float ContentWidth = Mathf.Max(80, m_TitleRect.width, m_MessageRect.width);
+                m_TitleRect.width = ContentWidth;
                 // Height is at least 40. Example with margin 4, title 20, message 16, button 22:
                 // 20+16+22+8 = 66.
-                float mbh = Mathf.Max(40, m_TitleRect.height + m_MessageRect.height + ts.y + (2 * m_Margin));
-                float w = (2 * m_Margin) + dw;
-                float h = (2 * m_Margin) + mbh;
-                m_WindowRects = new Rect[] { new Rect((Screen.width - w) * 0.5f, (Screen.height - h) * 0.5f, w, h), new Rect(m_Margin, m_Margin, dw, mbh) };
-                m_ButtonRects = new Rect[] { new Rect((m_TitleRect.width - ts.x) * 0.5f, mbh - m_Margin - ts.y, ts.x, ts.y) };
+                float ContentHeight = Mathf.Max(40, m_TitleRect.height + m_MessageRect.height + MeasuredSize.y + (2 * m_Margin));
+                float WindowWidth = (2 * m_Margin) + ContentWidth;
+                float WindowHeight = (2 * m_Margin) + ContentHeight;
+                m_WindowRects = new Rect[] { new Rect((Screen.width - WindowWidth) * 0.5f, (Screen.height - WindowHeight) * 0.5f, WindowWidth, WindowHeight), new Rect(m_Margin, m_Margin, ContentWidth, ContentHeight) };
+                m_ButtonRects = new Rect[] { new Rect((m_TitleRect.width - MeasuredSize.x) * 0.5f, ContentHeight - m_Margin - MeasuredSize.y, MeasuredSize.x, MeasuredSize.y) };
             }
         }
         if (m_IsOpened)
@@ -128,14 +128,14 @@ public class GUI_MessageBox
             }
             // Lets the window sink below the bottom edge as long as the title bar stays visible.
             // Example: screen 600, window 80, margin 4, title 20 gives 656, so y may reach 576.
-            float maxHeight = Screen.height + m_WindowRects[0].height - m_Margin - m_TitleRect.height;
+            float WindowMaxY = Screen.height + m_WindowRects[0].height - m_Margin - m_TitleRect.height;
             if (m_WindowRects[0].yMin < 0)
             {
                 m_WindowRects[0].y = 0;
             }
-            else if (m_WindowRects[0].yMax > maxHeight)
+            else if (m_WindowRects[0].yMax > WindowMaxY)
             {
-                m_WindowRects[0].y = maxHeight - m_WindowRects[0].height;
+                m_WindowRects[0].y = WindowMaxY - m_WindowRects[0].height;
             }
             GUI_Global.UpdateAreaRect(m_AreaId, m_WindowRects[0]);
             if (m_SpecialSkin != null)

@@ -191,7 +191,7 @@ public class GUI_SelectFolder
                     if (drive.Length < 2 || drive[1] != ':')
                         continue;
                     char letter = drive[0];
-                    Folder df = new Folder(RootFolder, string.Format("Drive [{0}:]", letter), string.Format("{0}:", letter));
+                    new Folder(RootFolder, string.Format("Drive [{0}:]", letter), string.Format("{0}:", letter));
                 }
                 return RootFolder.SubFolders.Count > 0;
             }
@@ -228,7 +228,7 @@ public class GUI_SelectFolder
                 // System, temporary and hidden directories are left out of the tree.
                 if ((((atts) & FileAttributes.System) != FileAttributes.System) && (((atts) & FileAttributes.Temporary) != FileAttributes.Temporary) && (((atts) & FileAttributes.Hidden) != FileAttributes.Hidden))
                 {
-                    Folder f = new Folder(MainFolder, System.IO.Path.GetFileName(d), null);
+                    new Folder(MainFolder, System.IO.Path.GetFileName(d), null);
                 }
             }
             return true;
@@ -398,29 +398,29 @@ public class GUI_SelectFolder
                 float labelHeight = GUI.skin.label.CalcSize(gcSize).y;
                 float editHeight = GUI.skin.textField.CalcSize(gcSize).y;
                 m_TitleContent = new GUIContent(m_TitleText);
-                Vector2 ts = GUI.skin.box.CalcSize(m_TitleContent);
-                m_TitleRect = new Rect(0, 0, ts.x, ts.y);
+                Vector2 MeasuredSize = GUI.skin.box.CalcSize(m_TitleContent);
+                m_TitleRect = new Rect(0, 0, MeasuredSize.x, MeasuredSize.y);
                 // Dialog is at least 480 wide and at least 320 or half the screen tall.
-                float dw = Mathf.Max(480, m_TitleRect.width);
-                m_TitleRect.width = dw;
-                float mbh = Mathf.Max(320, Screen.height * 0.5f);
-                float w = (2 * m_Margin) + dw;
-                float h = (2 * m_Margin) + mbh;
-                m_WindowRects = new Rect[] { new Rect((Screen.width - w) * 0.5f, (Screen.height - h) * 0.5f, w, h), new Rect(m_Margin, m_Margin, dw, mbh) };
+                float ContentWidth = Mathf.Max(480, m_TitleRect.width);
+                m_TitleRect.width = ContentWidth;
+                float ContentHeight = Mathf.Max(320, Screen.height * 0.5f);
+                float WindowWidth = (2 * m_Margin) + ContentWidth;
+                float WindowHeight = (2 * m_Margin) + ContentHeight;
+                m_WindowRects = new Rect[] { new Rect((Screen.width - WindowWidth) * 0.5f, (Screen.height - WindowHeight) * 0.5f, WindowWidth, WindowHeight), new Rect(m_Margin, m_Margin, ContentWidth, ContentHeight) };
                 if (m_ButtonContents == null)
                     m_ButtonContents = new GUIContent[] { new GUIContent("Cancel"), new GUIContent("Select") };
-                Vector2 ts0 = GUI.skin.box.CalcSize(m_ButtonContents[0]);
-                Vector2 ts1 = GUI.skin.box.CalcSize(m_ButtonContents[1]);
-                ts = Vector2.Max(ts0, ts1);
-                ts.x += (2 * m_Margin);
-                m_ButtonRects = new Rect[] { new Rect(m_TitleRect.xMin, mbh - m_Margin - ts.y, ts.x, ts.y), new Rect(m_TitleRect.xMax - ts.x, mbh - m_Margin - ts.y, ts.x, ts.y) };
-                ts = GUI.skin.verticalScrollbar.CalcSize(new GUIContent(string.Empty));
+                Vector2 CancelButtonSize = GUI.skin.box.CalcSize(m_ButtonContents[0]);
+                Vector2 SelectButtonSize = GUI.skin.box.CalcSize(m_ButtonContents[1]);
+                MeasuredSize = Vector2.Max(CancelButtonSize, SelectButtonSize);
+                MeasuredSize.x += (2 * m_Margin);
+                m_ButtonRects = new Rect[] { new Rect(m_TitleRect.xMin, ContentHeight - m_Margin - MeasuredSize.y, MeasuredSize.x, MeasuredSize.y), new Rect(m_TitleRect.xMax - MeasuredSize.x, ContentHeight - m_Margin - MeasuredSize.y, MeasuredSize.x, MeasuredSize.y) };
+                MeasuredSize = GUI.skin.verticalScrollbar.CalcSize(new GUIContent(string.Empty));
                 float fp0xMin = m_TitleRect.xMin;
                 // Each panel gets half of the width left after two scrollbars and four margins,
                 // less a margin and a scrollbar, so its scrollbar fits beside it.
-                float fp0xMax = fp0xMin + ((m_TitleRect.width - (2 * ts.x) - (4 * Margin)) * 0.5f) - Margin - ts.x;
-                float fp1xMin = fp0xMax + (3 * Margin) + ts.x;
-                float fp1xMax = m_TitleRect.xMax - ts.x - Margin;
+                float fp0xMax = fp0xMin + ((m_TitleRect.width - (2 * MeasuredSize.x) - (4 * Margin)) * 0.5f) - Margin - MeasuredSize.x;
+                float fp1xMin = fp0xMax + (3 * Margin) + MeasuredSize.x;
+                float fp1xMax = m_TitleRect.xMax - MeasuredSize.x - Margin;
                 float yMin = m_TitleRect.yMax + Margin;
                 float yMax = yMin + labelHeight;
                 float fpyMin = yMax + Margin;
@@ -429,7 +429,7 @@ public class GUI_SelectFolder
                 float fpyMaxScrollbars = sfrMin - (2 * Margin);
                 m_FolderPanelTitleRects = new Rect[] { new Rect(fp0xMin, yMin, fp0xMax - fp0xMin + 1, yMax - yMin + 1), new Rect(fp1xMin, yMin, fp1xMax - fp1xMin + 1, yMax - yMin + 1) };
                 m_FolderPanelRects = new Rect[] { new Rect(fp0xMin, fpyMin, fp0xMax - fp0xMin + 1, fpyMaxScrollbars - fpyMin + 1), new Rect(fp1xMin, fpyMin, fp1xMax - fp1xMin + 1, fpyMaxScrollbars - fpyMin + 1) };
-                m_FolderPanelScrollbarRects = new Rect[] { new Rect(fp0xMax + Margin, m_FolderPanelRects[0].y, ts.x, m_FolderPanelRects[0].height), new Rect(fp1xMax + Margin, m_FolderPanelRects[1].y, ts.x, m_FolderPanelRects[1].height) };
+                m_FolderPanelScrollbarRects = new Rect[] { new Rect(fp0xMax + Margin, m_FolderPanelRects[0].y, MeasuredSize.x, m_FolderPanelRects[0].height), new Rect(fp1xMax + Margin, m_FolderPanelRects[1].y, MeasuredSize.x, m_FolderPanelRects[1].height) };
                 m_SelectedFolderRect = new Rect(fp0xMin, sfrMin, fp1xMax - fp0xMin + 1, fpyMax - sfrMin + 1);
                 if (m_FolderPanelTitleContents == null)
                     m_FolderPanelTitleContents = new GUIContent[] { new GUIContent("Current folder"), new GUIContent("Sub folders") };
@@ -438,12 +438,12 @@ public class GUI_SelectFolder
                 if (m_CanSetFilename)
                 {
                     m_FilenameRect = m_SelectedFolderRect;
-                    float hd = (2 * Margin) + editHeight;
-                    m_SelectedFolderRect.y -= hd;
+                    float FilenameHeight = (2 * Margin) + editHeight;
+                    m_SelectedFolderRect.y -= FilenameHeight;
                     for (int i = 0; i < 2; i++)
                     {
-                        m_FolderPanelRects[i].height -= hd;
-                        m_FolderPanelScrollbarRects[i].height -= hd;
+                        m_FolderPanelRects[i].height -= FilenameHeight;
+                        m_FolderPanelScrollbarRects[i].height -= FilenameHeight;
                     }
                 }
             }
