@@ -173,9 +173,7 @@ public static class GUI_Global
 
     public static bool TryGetAreaRect(long Id, out Rect Rect)
     {
-        // The assignment only satisfies the out rule; TryGetValue overwrites Rect, and on a miss
-        // it becomes the default rectangle.
-        Rect = new Rect();
+        // On a miss Rect becomes the default rectangle.
         return GuiArea.TryGetValue(Id, out Rect);
     }
 

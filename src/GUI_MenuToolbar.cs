@@ -159,12 +159,11 @@ public class GUI_MenuToolbar
         {
             set
             {
-                // This holds the old value; the event is raised only when the selection really
-                // changes.
-                bool Changed = m_Selected;
+                // The event is raised only when the selection really changes.
+                bool WasSelected = m_Selected;
                 this.m_Selected = value && this.m_Selectable;
 
-                if (m_Selected != Changed)
+                if (m_Selected != WasSelected)
                 {
                     RaiseSelectionChange();
                 }
@@ -318,8 +317,8 @@ public class GUI_MenuToolbar
             NewItem.Group = this;
             m_Items.Add(NewItem.Code, NewItem);
 
-            NewItem.OnContentChanged += new EventHandler<MenuItem.ItemEventArgs>(Item_OnContentChanged);
-            NewItem.OnSelectionChange += new EventHandler<MenuItem.ItemEventArgs>(Item_OnSelectionChange);
+            NewItem.OnContentChanged += Item_OnContentChanged;
+            NewItem.OnSelectionChange += Item_OnSelectionChange;
 
             // The shared button sizes are rebuilt now, because items added while already visible
             // never raise OnContentChanged here.
