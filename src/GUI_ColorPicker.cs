@@ -325,27 +325,27 @@ public class GUI_ColorPicker
 	/// <summary>
 	/// RGB to HSV, with hue in [0,1); greys get hue 0 and black gets saturation 0.
 	/// </summary>
-	private void ComputeHueAndColorIndexes(Color C0, out float Hue, out float Saturation, out float Brightness)
+	private void ComputeHueAndColorIndexes(Color Color, out float Hue, out float Saturation, out float Brightness)
 	{
-		float Min = Mathf.Min(C0.r, C0.g, C0.b);
-		float Max = Mathf.Max(C0.r, C0.g, C0.b);
+		float Min = Mathf.Min(Color.r, Color.g, Color.b);
+		float Max = Mathf.Max(Color.r, Color.g, Color.b);
 		
 		// Hue.
 		if(Max == Min)
 		{
 			Hue = 0.0f;
 		}
-		else if (C0.r == Max)
+		else if (Color.r == Max)
 		{
-			Hue = ((C0.g - C0.b) / (Max - Min)) / 6.0f;
+			Hue = ((Color.g - Color.b) / (Max - Min)) / 6.0f;
 		}
-		else if (C0.g == Max)
+		else if (Color.g == Max)
 		{
-			Hue = (1.0f/3.0f) + ((C0.b - C0.r) / (Max - Min)) / 6.0f;
+			Hue = (1.0f/3.0f) + ((Color.b - Color.r) / (Max - Min)) / 6.0f;
 		}
 		else
 		{
-			Hue = (2.0f/3.0f) + ((C0.r - C0.g) / (Max - Min)) / 6.0f;
+			Hue = (2.0f/3.0f) + ((Color.r - Color.g) / (Max - Min)) / 6.0f;
 		}
 		while(Hue < 0.0f) Hue += 1.0f;
 		while(Hue >= 1.0f) Hue -= 1.0f;
@@ -451,7 +451,7 @@ public class GUI_ColorPicker
 		float Margin = 4.0f;
 		// Sample text with tall and deep glyphs, used to size the selection bars to one line of
 		// the label.
-		Vector2 tt1 = GUI.skin.label.CalcSize(new GUIContent("bdfghijklpqtyzW|/\\+-*²X"));
+		Vector2 LineSize = GUI.skin.label.CalcSize(new GUIContent("bdfghijklpqtyzW|/\\+-*²X"));
 		
 		// Colors
 		m_ColorPickerRect = new Rect(m_Position.x + Margin, m_Position.y + Margin, 256 + 8, 256 + 8);
@@ -462,7 +462,7 @@ public class GUI_ColorPicker
 		m_HuePickerTextureRect = new Rect(m_HuePickerRect.x + 4, m_HuePickerRect.y + 4, m_HuePickerRect.width - 8, m_HuePickerRect.height - 8);
 		
 		// Current hue
-		m_SelectedHueRect = new Rect(m_HuePickerRect.x, m_HuePickerRect.y + m_HuePickerRect.height + Margin * 2.0f, m_HuePickerRect.width, tt1.y + 8);
+		m_SelectedHueRect = new Rect(m_HuePickerRect.x, m_HuePickerRect.y + m_HuePickerRect.height + Margin * 2.0f, m_HuePickerRect.width, LineSize.y + 8);
 		m_SelectedHueTextureRect = new Rect(m_SelectedHueRect.x + 4, m_SelectedHueRect.y + 4, m_SelectedHueRect.width - 8, m_SelectedHueRect.height - 8);
 		
 		// Current color
@@ -533,10 +533,10 @@ public class GUI_ColorPicker
 		// Current color
 		GUI.Box(m_SelectedColorRect, m_SelectedColorContent);
 		GUI.DrawTexture(m_SelectedColorTextureRect, m_SelectedColorTexture, ScaleMode.StretchToFill);
-		Color EndColor = GUI.color;
+		Color PreviousColor = GUI.color;
 		GUI.color = m_SelectedColorTextCurrentColor;
 		GUI.Label(m_SelectedColorTextureRect, m_SelectedColorText, m_CenteredLabelStyle);
-		GUI.color = EndColor;
+		GUI.color = PreviousColor;
 	}
 	
 	#endregion
