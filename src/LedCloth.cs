@@ -402,8 +402,8 @@ public class LedCloth : MonoBehaviour
                             {
                                 if (WorkspaceCamera.enabled)
                                 {
-                                    Vector3 UnityScreenPos = WorkspaceCamera.ScreenToViewportPoint(Input.mousePosition);
-                                    if (UnityScreenPos.x >= 0 && UnityScreenPos.x <= 1 && UnityScreenPos.y >= 0 && UnityScreenPos.y <= 1)
+                                    Vector3 ViewportPos = WorkspaceCamera.ScreenToViewportPoint(Input.mousePosition);
+                                    if (ViewportPos.x >= 0 && ViewportPos.x <= 1 && ViewportPos.y >= 0 && ViewportPos.y <= 1)
                                     {
                                         Ray Mouse = WorkspaceCamera.ScreenPointToRay(Input.mousePosition);
                                         float T;
@@ -582,11 +582,11 @@ public class LedCloth : MonoBehaviour
             {
                 m_CurrentRotationAngle = NewRotation;
 
-                Vector3 EA = m_PlaneTransform.parent.localEulerAngles;
+                Vector3 EulerAngles = m_PlaneTransform.parent.localEulerAngles;
                 // Unity's z rotation runs counter-clockwise, so 360 minus the angle turns the
                 // cloth clockwise by RotationAngle.
-                EA.z = 360 - m_CurrentRotationAngle;
-                m_PlaneTransform.parent.localEulerAngles = EA;
+                EulerAngles.z = 360 - m_CurrentRotationAngle;
+                m_PlaneTransform.parent.localEulerAngles = EulerAngles;
 
                 float W = 0.01f * m_Data.Width;
                 float H = 0.01f * m_Data.Height;

@@ -775,19 +775,19 @@ public class MainInterface : MonoBehaviour {
             // 4-pixel margins gives 32. They are inset by MenuBarMargin + MenuToolbarMargin, which
             // is 8 with the defaults.
             m_CloseButtonContent = new GUIContent(NormalIcons[(int)Actions.Quit], "Quit the application");
-            Vector2 totalSize = GUI.skin.button.CalcSize(m_CloseButtonContent);
-            float remaining = MenuBarMargin + MenuToolbarMargin;
+            Vector2 buttonSize = GUI.skin.button.CalcSize(m_CloseButtonContent);
+            float inset = MenuBarMargin + MenuToolbarMargin;
             // The close button is anchored to the right edge: x is screen width minus the button
             // width minus the inset.
-            m_CloseButtonRect = new Rect(Screen.width - totalSize.x - remaining, remaining, totalSize.x, m_MainMenubar.Height - 2*MenuToolbarMargin);
+            m_CloseButtonRect = new Rect(Screen.width - buttonSize.x - inset, inset, buttonSize.x, m_MainMenubar.Height - 2*MenuToolbarMargin);
         }
         // rescan button
         if (m_RescanButtonContent == null) {
             m_RescanButtonContent = new GUIContent(NormalIcons[(int)Actions.Scan], "Scan again the network to find controllers and panels");
-            Vector2 totalSize = GUI.skin.button.CalcSize(m_RescanButtonContent);
-            float remaining = MenuBarMargin + MenuToolbarMargin;
+            Vector2 buttonSize = GUI.skin.button.CalcSize(m_RescanButtonContent);
+            float inset = MenuBarMargin + MenuToolbarMargin;
             // The rescan button sits at the top-left inset, opposite the close button.
-            m_RescanButtonRect = new Rect(remaining, remaining, totalSize.x, m_MainMenubar.Height - 2*MenuToolbarMargin);
+            m_RescanButtonRect = new Rect(inset, inset, buttonSize.x, m_MainMenubar.Height - 2*MenuToolbarMargin);
         }
         // create proper window if needed
         if (m_ColorPicker == null) {
@@ -914,13 +914,13 @@ public class MainInterface : MonoBehaviour {
                 bool areSetupsMissingPlug = false;
                 // Panels whose IsComplete is false are collected into the warning, one line each.
                 List<string> LedClothesWithMissingPlug = new List<string>();
-                foreach (SLCL.LedCloth LedClothiTerator in SLCLU.Communicator.AllClothes) {
-                    if (LedClothiTerator.IsComplete == false) {
+                foreach (SLCL.LedCloth LedClothIterator in SLCLU.Communicator.AllClothes) {
+                    if (LedClothIterator.IsComplete == false) {
                         areSetupsMissingPlug = true;
                         // Each line reads serial number, " @ ", then that panel's segment
                         // addresses joined by ", ". The addresses are sorted as strings and
                         // duplicates are removed, so segments sharing an address appear once.
-                        LedClothesWithMissingPlug.Add(string.Format("{0} @ {1}", LedClothiTerator.ClothKey.SerialNumber, string.Join(", ", LedClothiTerator.All.Select(Segment => Segment.SegmentKey.Ip).OrderBy(Ip => Ip).Distinct().ToArray())));
+                        LedClothesWithMissingPlug.Add(string.Format("{0} @ {1}", LedClothIterator.ClothKey.SerialNumber, string.Join(", ", LedClothIterator.All.Select(Segment => Segment.SegmentKey.Ip).OrderBy(Ip => Ip).Distinct().ToArray())));
                     }
                 }
 

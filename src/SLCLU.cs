@@ -550,12 +550,12 @@ public class SLCLU : MonoBehaviour
 						if (!ushort.TryParse(LineFields[3], out TempPannelHeight)) continue;
 
 						// Reading Matrix width
-						ushort TempMatrixWith;
-						if (!ushort.TryParse(LineFields[4], out TempMatrixWith)) continue;
+						ushort TempMatrixWidth;
+						if (!ushort.TryParse(LineFields[4], out TempMatrixWidth)) continue;
 
 						// Order must match the casts in ApplySimulatedLedClothes: string, then
 						// four ushorts.
-						m_SimulatedLedClothes.Add(new object[] { TempControllerIpAddress, TempClothId, TempPannelWidth, TempPannelHeight, TempMatrixWith });
+						m_SimulatedLedClothes.Add(new object[] { TempControllerIpAddress, TempClothId, TempPannelWidth, TempPannelHeight, TempMatrixWidth });
 					}
 				}
 			}

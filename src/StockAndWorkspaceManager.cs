@@ -609,13 +609,13 @@ public partial class StockAndWorkspaceManager : MonoBehaviour {
 			m_LedClothesToUnselect.Clear();
 			// A uniform change repaints every cloth; a pattern change repaints only the current
 			// selection.
-			foreach(ColorConfiguration CC in new ColorConfiguration[] { StockColorConfiguration, WorkspaceColorConfiguration }) {
-				CC.OnUpdateAllLedClothes += delegate(object sender, EventArgs e) {
+			foreach(ColorConfiguration Configuration in new ColorConfiguration[] { StockColorConfiguration, WorkspaceColorConfiguration }) {
+				Configuration.OnUpdateAllLedClothes += delegate(object sender, EventArgs e) {
 					m_LedClothesToUpdate.Clear();
 					m_LedClothesToUpdate.AddRange(m_LedClothObjects.Values);
 				};
 				
-				CC.OnUpdateSelectedCloth += delegate(object sender, EventArgs e) {
+				Configuration.OnUpdateSelectedCloth += delegate(object sender, EventArgs e) {
 					if(m_SelectedLedCloth != null) {
 						if(!m_LedClothesToUpdate.Contains(m_SelectedLedCloth)) {
 							m_LedClothesToUpdate.Add(m_SelectedLedCloth);
@@ -908,13 +908,13 @@ public partial class StockAndWorkspaceManager : MonoBehaviour {
 		// Iterate the LED clothes
 		foreach(LedCloth LedClothObject in PatchworkLedClothes) {
 			// Compute LED Offset
-			Double YOffsetForLeftClothes = LedClothObject.Bounds.min.x - m_WorkspaceBounds.min.x,
+			Double XOffsetForLeftClothes = LedClothObject.Bounds.min.x - m_WorkspaceBounds.min.x,
 				   YOffsetForTopClothes = LedClothObject.Bounds.min.y - m_WorkspaceBounds.min.y;
 			
 			// Iterate the LEDs placed in the data
 			foreach(SLCL.LocatedLed LocatedLed in LedClothObject.Data.LocatedLeds()) {
 				// Compute new location
-				Double NewXLocation = YOffsetForLeftClothes + LocatedLed.Position.X, NewYLocation = YOffsetForTopClothes + LocatedLed.Position.Y;
+				Double NewXLocation = XOffsetForLeftClothes + LocatedLed.Position.X, NewYLocation = YOffsetForTopClothes + LocatedLed.Position.Y;
 				// Y is flipped so row 0 is the top of the workspace.
 				NewYLocation = m_WorkspaceBounds.size.y - NewYLocation;
 				SLCL.LocatedLed NewLocatedLed = new SLCL.LocatedLed(new SLCL.Vector(NewXLocation, NewYLocation, 0), LocatedLed.Led, LocatedLed.Segment, LocatedLed.Cloth);
