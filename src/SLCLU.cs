@@ -175,10 +175,10 @@ public class SLCLU : MonoBehaviour
 			if (m_SerialNumber < ushort.MaxValue && m_SerialNumber != e.SerialNumber) return false;
 
 			// 255 for all segments numbers ( 1..Count )
-			if (m_SegmentNumber < 255 && m_SegmentNumber != e.SegmentNumber) return false;
+			if (m_SegmentNumber < byte.MaxValue && m_SegmentNumber != e.SegmentNumber) return false;
 
 			// 255 for all segments count
-			if (m_SegmentsCount < 255 && m_SegmentsCount != e.SegmentsCount) return false;
+			if (m_SegmentsCount < byte.MaxValue && m_SegmentsCount != e.SegmentsCount) return false;
 
 			// Grayscales are between 0.0 and 1.0
 			float TxCount = m_Grayscales.GetLength(0);
